@@ -12,7 +12,7 @@ namespace Restart.Installer.CustomActions
     /// Makes installutil and setup projects pick up this class as a custom action.
     /// </summary>
     [RunInstaller(true)]
-    public class ModifyConfigFile : Installer
+    public class ModifyConfigFile : System.Configuration.Install.Installer
     {
         private System.ComponentModel.IContainer components = null;
 
