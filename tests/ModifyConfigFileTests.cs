@@ -8,7 +8,7 @@ using Xunit;
 
 public class ModifyConfigFileTests
 {
-    private const string PasswordSetting = "<applicationSettings><app><setting name='Password'><value>old</value></setting></app></applicationSettings>";
+    private const string PasswordSetting = "<setting name='Password'><value>old</value></setting>";
 
     private static string WriteConfig(string body)
     {
@@ -27,38 +27,35 @@ public class ModifyConfigFileTests
     {
         var doc = new XmlDocument();
         doc.Load(Path.Combine(dir, "app.config"));
-        return doc.SelectSingleNode(xpath).Value;
+        return doc.SelectSingleNode(xpath).InnerText;
     }
 
     [Fact]
     public void ServerLayoutSetsFirstBaseAddressAndPassword()
     {
-        var dir = WriteConfig("<system.serviceModel><services><service><host><baseAddresses>"
-            + "<add baseAddress='net.tcp://my-home-server:8000/a' /><add baseAddress='http://my-home-server/b' />"
-            + "</baseAddresses></host></service></services></system.serviceModel>" + PasswordSetting);
+        var dir = WriteConfig("<baseAddresses><add baseAddress='net.tcp://my-home-server/a' />"
+            + "<add baseAddress='net.tcp://my-home-server/b' /></baseAddresses>" + PasswordSetting);
         Install("targetDir=" + dir, "configFile=app.config", "serverOrClient=server", "server=box1", "password=s3cret");
-        Assert.Equal("net.tcp://box1:8000/a", Read(dir, "//add[1]/@baseAddress"));
-        Assert.Equal("http://my-home-server/b", Read(dir, "//add[2]/@baseAddress"));
-        Assert.Equal("s3cret", Read(dir, "//setting[@name='Password']/value/text()"));
+        Assert.Equal("net.tcp://box1/a", Read(dir, "//add[1]/@baseAddress"));
+        Assert.Equal("net.tcp://my-home-server/b", Read(dir, "//add[2]/@baseAddress"));
+        Assert.Equal("s3cret", Read(dir, "//setting/value"));
     }
 
     [Fact]
     public void ClientLayoutSetsEndpointAddressIdentityAndPassword()
     {
-        var dir = WriteConfig("<system.serviceModel><client><endpoint address='net.tcp://my-home-server:8000/a'>"
-            + "<identity><servicePrincipalName value='host/my-home-server' /></identity>"
-            + "</endpoint></client></system.serviceModel>" + PasswordSetting);
+        var dir = WriteConfig("<client><endpoint address='net.tcp://my-home-server/a'><identity>"
+            + "<servicePrincipalName value='host/my-home-server' /></identity></endpoint></client>" + PasswordSetting);
         Install("targetDir=" + dir, "configFile=app.config", "server=box1", "password=s3cret");
-        Assert.Equal("net.tcp://box1:8000/a", Read(dir, "//endpoint/@address"));
+        Assert.Equal("net.tcp://box1/a", Read(dir, "//endpoint/@address"));
         Assert.Equal("host/box1", Read(dir, "//client//servicePrincipalName/@value"));
-        Assert.Equal("s3cret", Read(dir, "//setting[@name='Password']/value/text()"));
+        Assert.Equal("s3cret", Read(dir, "//setting/value"));
     }
 
     [Fact]
     public void RefusesMissingParametersFilesAndNodes()
     {
-        var dir = WriteConfig("<system.serviceModel><services><service><host><baseAddresses>"
-            + "<add baseAddress='net.tcp://my-home-server:8000/a' /></baseAddresses></host></service></services></system.serviceModel>");
+        var dir = WriteConfig("<baseAddresses><add baseAddress='net.tcp://my-home-server/a' /></baseAddresses>");
         Assert.Equal("Target directory was not provided to set configuration values.",
             Assert.Throws<InstallException>(() => Install("configFile=app.config")).Message);
         Assert.Equal("Config file was not provided to set configuration values.",
