@@ -68,9 +68,7 @@ namespace Restart.Installer.CustomActions
             var address = endpoint.SelectSingleNode("@address");
             address.InnerText = address.InnerText.Replace("my-home-server", server);
 
-            // The "//" path searches the whole document, not just this endpoint, so the first
-            // servicePrincipalName in the file is the one changed.
-            var spn = endpoint.SelectSingleNode("//identity/servicePrincipalName/@value");
+            var spn = endpoint.SelectSingleNode("identity/servicePrincipalName/@value");
             spn.InnerText = spn.InnerText.Replace("my-home-server", server);
 
             var passwordNode = doc.SelectSingleNode("//setting[@name='Password']/value");

@@ -44,10 +44,12 @@ public class ModifyConfigFileTests
     [Fact]
     public void ClientLayoutSetsEndpointAddressIdentityAndPassword()
     {
-        var dir = WriteConfig("<client><endpoint address='net.tcp://my-home-server/a'><identity>"
+        var dir = WriteConfig("<services><endpoint><identity><servicePrincipalName value='host/my-home-server' /></identity></endpoint></services>"
+            + "<client><endpoint address='net.tcp://my-home-server/a'><identity>"
             + "<servicePrincipalName value='host/my-home-server' /></identity></endpoint></client>" + PasswordSetting);
         Install("targetDir=" + dir, "configFile=app.config", "server=box1", "password=s3cret");
         Assert.Equal("net.tcp://box1/a", Read(dir, "//endpoint/@address"));
+        Assert.Equal("host/my-home-server", Read(dir, "//services//servicePrincipalName/@value"));
         Assert.Equal("host/box1", Read(dir, "//client//servicePrincipalName/@value"));
         Assert.Equal("s3cret", Read(dir, "//setting/value"));
     }
