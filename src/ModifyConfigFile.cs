@@ -36,6 +36,7 @@ namespace Restart.Installer.CustomActions
             if (!configFile.Exists)throw new InstallException("Config file does not exist: " + configFile.FullName);
             var doc = new XmlDocument();
             doc.Load(configFile.FullName);
+            if (String.IsNullOrEmpty(server)) throw new InstallException("Server was not provided to set configuration values.");
 
             // Any value other than exactly "server", including a missing one, takes the client
             // path.
@@ -54,8 +55,6 @@ namespace Restart.Installer.CustomActions
         private void ModifyServerConfig(XmlDocument doc, string server, string password)
         {
             var baseAddresses = doc.SelectSingleNode("//baseAddresses/add/@baseAddress");
-            // Replace throws if server is null or empty, so a missing server parameter fails the
-            // install here before anything is saved.
             baseAddresses.InnerText = baseAddresses.InnerText.Replace("my-home-server", server);
 
             var passwordNode = doc.SelectSingleNode("//setting[@name='Password']/value");

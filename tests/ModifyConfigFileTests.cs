@@ -47,6 +47,7 @@ public class ModifyConfigFileTests
         var dir = WriteConfig("<services><endpoint><identity><servicePrincipalName value='host/my-home-server' /></identity></endpoint></services>"
             + "<client><endpoint address='net.tcp://my-home-server/a'><identity>"
             + "<servicePrincipalName value='host/my-home-server' /></identity></endpoint></client>" + PasswordSetting);
+        Assert.Throws<InstallException>(() => Install("targetDir=" + dir, "configFile=app.config", "password=s3cret"));
         Install("targetDir=" + dir, "configFile=app.config", "server=box1", "password=s3cret");
         Assert.Equal("net.tcp://box1/a", Read(dir, "//endpoint/@address"));
         Assert.Equal("host/my-home-server", Read(dir, "//services//servicePrincipalName/@value"));
