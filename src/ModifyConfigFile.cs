@@ -54,8 +54,8 @@ namespace Restart.Installer.CustomActions
         /// </summary>
         private void ModifyServerConfig(XmlDocument doc, string server, string password)
         {
-            var baseAddresses = doc.SelectSingleNode("//baseAddresses/add/@baseAddress");
-            baseAddresses.InnerText = baseAddresses.InnerText.Replace("my-home-server", server);
+            var baseAddress = doc.SelectSingleNode("//baseAddresses/add/@baseAddress");
+            baseAddress.InnerText = baseAddress.InnerText.Replace("my-home-server", server);
 
             var passwordNode = doc.SelectSingleNode("//setting[@name='Password']/value");
             passwordNode.InnerText = password;            
